@@ -1,0 +1,193 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Threading.Tasks;
+using Uninstaller.models;
+using Uninstaller.AgentUtil;
+
+namespace Uninstaller.UserControls
+{
+    /// <summary>
+    /// Interaction logic for HomeScreen.xaml
+    /// </summary>
+    public partial class HomeScreen : UserControl
+    {
+        private MainWindow _mainWindow;
+        private UEMSUninstallWrapper uemsuninstallwrapper_obj;
+        private TimerUtil timerUtilObj;
+        bool isRepairAllowed;
+        /// <summary>
+        /// When repair is not allowed, the repair button is collapsed and Uninstall stays enabled
+        /// with the primary colour.
+        /// </summary>
+        public HomeScreen(MainWindow mainWindow)
+        {
+            InitializeComponent();
+            this._mainWindow = mainWindow;
+
+            this.uemsuninstallwrapper_obj = new UEMSUninstallWrapper(false);
+            this.Loaded += UserControl_Loaded;
+            this.timerUtilObj = new TimerUtil();
+
+            isRepairAllowed = uemsuninstallwrapper_obj.isRepairAllowed();
+            if (!isRepairAllowed)
+            {
+                this.RepairBtn.Visibility = Visibility.Collapsed;
+                this.SetBtnroperty(this.UninstallBtn, true,
+                    (Color)ColorConverter.ConvertFromString("#007BFF"),
+                    Colors.White);
+            }
+        }
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // InstallerHomeScreen checks the same identifier, so installer and uninstaller
+            // instances exclude each other. Execution continues after navigating, and the text
+            // update below is still queued.
+            if (!InstanceHandler.EnsureSingleInstance("9b723349-8616-442e-9340-aa4678e0ee95"))
+            {
+                timerUtilObj.StartTimer(5);
+                Application.Current.Dispatcher.Invoke((Action)(() =>
+                {
+                    this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_instance_running"));
+                }));
+            }
+
+            this.Dispatcher.BeginInvoke((Action)(() =>
+            {
+                if (this.isRepairAllowed)
+                {
+                    this.RepairOrUninstall.Text = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.repair_or_uninstall");
+                    this.HomeScreenContent.Text = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.home_screen_content");
+                    this.RepairBtn.Content = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.repair");
+                    this.UninstallBtn.Content = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.uninstall");
+                }
+                else
+                {
+                    this.RepairOrUninstall.Text = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.uninstall_content_title");
+                    this.HomeScreenContent.Text = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.home_screen_uninstall_content");
+                    this.RepairBtn.Content = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.repair");
+                    this.UninstallBtn.Content = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.uninstall");
+                }
+            }), System.Windows.Threading.DispatcherPriority.Render);
+        }
+
+        /// <summary>
+        /// Both buttons are disabled before work starts, so a second click cannot start a parallel
+        /// run. They are not re-enabled, because every outcome navigates away.
+        /// </summary>
+        private void RepairBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.SetBtnroperty(this.UninstallBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
+                Colors.Gray);
+            this.SetBtnroperty(this.RepairBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
+                Colors.Gray);
+            this._mainWindow.StartProcessing();
+            this.setStatusText("dc.agent.uemsagentuninstaller.repair_progress");
+
+            Task.Factory.StartNew(() =>
+            {
+                // This runs off the UI thread. Progress and navigation are marshalled back through
+                // Dispatcher.Invoke.
+                int returnCode = GlobalVariables.isDS ? uemsuninstallwrapper_obj.RepairDS() : uemsuninstallwrapper_obj.RepairAgent();
+                Application.Current.Dispatcher.Invoke((Action)(() =>
+                {
+                    this._mainWindow.StopProcessing();
+                    // 1618 is the Windows Installer code for another installation already in
+                    // progress. Any other return code is shown as success.
+                    if (returnCode == 1618)
+                    {
+                        this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_install_progress"));
+                        return;
+                    }
+                    this._mainWindow.Navigate(new SuccessScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.success_repair"));
+                }));
+            });
+        }
+
+        private void UninstallBtn_Click(object sender, RoutedEventArgs e)
+        {
+            this.SetBtnroperty(this.UninstallBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
+                Colors.Gray);
+            this.SetBtnroperty(this.RepairBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
+                Colors.Gray);
+            this._mainWindow.StartProcessing();
+
+            Task.Factory.StartNew(() =>
+            {
+                // DS removal skips the security sync and protection check and goes straight to
+                // UninstallDS.
+                if (GlobalVariables.isDS)
+                {
+                    // This is called from the worker thread. setStatusText queues its own update
+                    // on the dispatcher.
+                    setStatusText("dc.agent.uemsagentuninstaller.uninstall_progress");
+                    int returnCode = uemsuninstallwrapper_obj.UninstallDS();
+                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    {
+                        this._mainWindow.StopProcessing();
+                        if (returnCode == 1618)
+                        {
+                            this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_install_progress"));
+                            return;
+                        }
+                        this._mainWindow.Navigate(new SuccessScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.success_uninstall"));
+                    }));
+                    return;
+                }
+
+                // Security settings are synced before the protection flag is read.
+                uemsuninstallwrapper_obj.SyncAgentSecuritySettings();
+                if (uemsuninstallwrapper_obj.isProtectedUninstallEnabled())
+                {
+                    Application.Current.Dispatcher.Invoke((Action)(() =>
+                    {
+                        this._mainWindow.StopProcessing();
+                        // A suspicious attempt ends on a failure screen with no verification
+                        // offered. Otherwise TOTPVerificationScreen takes over the removal.
+                        if(uemsuninstallwrapper_obj.isSuspiciousAttempt())
+                        {
+                            this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.suspicious_attempt"));
+                        }
+                        else
+                        {
+                            this._mainWindow.Navigate(new TOTPVerificationScreen(this._mainWindow));
+                        }
+                    }));
+                    return;
+                }
+                setStatusText("dc.agent.uemsagentuninstaller.uninstall_progress");
+                // The unprotected path passes an empty token.
+                int returnCode2 = uemsuninstallwrapper_obj.UninstallAgent(string.Empty);
+                Application.Current.Dispatcher.Invoke((Action)(() =>
+                {
+                    this._mainWindow.StopProcessing();
+                    if (returnCode2 == 1618)
+                    {
+                        this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_install_progress"));
+                        return;
+                    }
+                    this._mainWindow.Navigate(new SuccessScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.success_uninstall"));
+                }));
+            });
+        }
+
+        /// <summary>
+        /// Each call creates new brushes.
+        /// </summary>
+        private void SetBtnroperty(Button btn, bool isEnabled, Color background, Color forground)
+        {
+            btn.IsEnabled = isEnabled;
+            btn.Background = new SolidColorBrush(background);
+            btn.Foreground = new SolidColorBrush(forground);
+        }
+        private void setStatusText(string I18Key)
+        {
+            this.Dispatcher.BeginInvoke((Action)(() =>
+            {
+                StatusText_content.Text = UITextHandler.GetI18ValueForKey(I18Key);
+                StatusText_content.Visibility = Visibility.Visible;
+            }), System.Windows.Threading.DispatcherPriority.Render);
+        }
+    }
+}
