@@ -18,7 +18,7 @@ namespace Uninstaller
         public static bool isInstaller = Environment.GetCommandLineArgs().Skip(1).Any(arg => UninstallerProp.IsOption(arg, "install"));
         public static bool isDS = false;
         public static bool isFileMarkedForDeletion = false;
-        public static string gv_app_dir = AppDomain.CurrentDomain.BaseDirectory;
+        public static string gv_app_dir = string.Empty;
         public static string ProductBrandName = string.Empty;
 
         public static void InitializeGlobals()

@@ -125,6 +125,21 @@ namespace Uninstaller
             progressTimer.CanExecuteProgressBar = false;
         }
 
+        /// <summary>
+        /// Ends the progress and shows the outcome of a run: 1618 is the Windows Installer code for
+        /// another installation already in progress. Any other return code is shown as success.
+        /// </summary>
+        public void ShowResult(int returnCode, string successKey)
+        {
+            StopProcessing();
+            if (returnCode == 1618)
+            {
+                Navigate(new FailureScreen(this, "dc.agent.uemsagentuninstaller.another_install_progress"));
+                return;
+            }
+            Navigate(new SuccessScreen(this, successKey));
+        }
+
         public string getStatusOfInstall()
         {
             return _UEMSInstallWrapper.ReceivePipe();

@@ -90,18 +90,7 @@ namespace Uninstaller.UserControls
                 // This runs off the UI thread. Progress and navigation are marshalled back through
                 // Dispatcher.Invoke.
                 int returnCode = GlobalVariables.isDS ? uemsuninstallwrapper_obj.RepairDS() : uemsuninstallwrapper_obj.RepairAgent();
-                Application.Current.Dispatcher.Invoke((Action)(() =>
-                {
-                    this._mainWindow.StopProcessing();
-                    // 1618 is the Windows Installer code for another installation already in
-                    // progress. Any other return code is shown as success.
-                    if (returnCode == 1618)
-                    {
-                        this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_install_progress"));
-                        return;
-                    }
-                    this._mainWindow.Navigate(new SuccessScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.success_repair"));
-                }));
+                Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode, "dc.agent.uemsagentuninstaller.success_repair")));
             });
         }
 
@@ -123,16 +112,7 @@ namespace Uninstaller.UserControls
                     // on the dispatcher.
                     setStatusText("dc.agent.uemsagentuninstaller.uninstall_progress");
                     int returnCode = uemsuninstallwrapper_obj.UninstallDS();
-                    Application.Current.Dispatcher.Invoke((Action)(() =>
-                    {
-                        this._mainWindow.StopProcessing();
-                        if (returnCode == 1618)
-                        {
-                            this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_install_progress"));
-                            return;
-                        }
-                        this._mainWindow.Navigate(new SuccessScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.success_uninstall"));
-                    }));
+                    Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode, "dc.agent.uemsagentuninstaller.success_uninstall")));
                     return;
                 }
 
@@ -159,16 +139,7 @@ namespace Uninstaller.UserControls
                 setStatusText("dc.agent.uemsagentuninstaller.uninstall_progress");
                 // The unprotected path passes an empty token.
                 int returnCode2 = uemsuninstallwrapper_obj.UninstallAgent(string.Empty);
-                Application.Current.Dispatcher.Invoke((Action)(() =>
-                {
-                    this._mainWindow.StopProcessing();
-                    if (returnCode2 == 1618)
-                    {
-                        this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_install_progress"));
-                        return;
-                    }
-                    this._mainWindow.Navigate(new SuccessScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.success_uninstall"));
-                }));
+                Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode2, "dc.agent.uemsagentuninstaller.success_uninstall")));
             });
         }
 

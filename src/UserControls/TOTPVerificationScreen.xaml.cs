@@ -85,16 +85,7 @@ namespace Uninstaller.UserControls
             Task.Factory.StartNew(() =>
             {
                 int returnCode = uemsuninstallwrapper_obj.UninstallAgent(code);
-                Application.Current.Dispatcher.Invoke((Action)(() =>
-                {
-                    this._mainWindow.StopProcessing();
-                    if (returnCode == 1618)
-                    {
-                        this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_install_progress"));
-                        return;
-                    }
-                    this._mainWindow.Navigate(new SuccessScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.success_uninstall"));
-                }));
+                Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode, "dc.agent.uemsagentuninstaller.success_uninstall")));
             });
         }
 
