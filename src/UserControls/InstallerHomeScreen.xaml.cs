@@ -35,7 +35,7 @@ namespace Uninstaller.UserControls
                 {
                     this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_instance_running"));
                 }));
-
+                return;
             }
             this.Dispatcher.BeginInvoke((Action)(() =>
             {

@@ -97,11 +97,11 @@ namespace Uninstaller.models
 
         /// <summary>
         /// Returns 0 for a forced uninstall, which never runs msiexec and instead cleans up
-        /// directly through the native cleanup library.
+        /// directly through the native cleanup library, and 1 when an exception came before any status.
         /// </summary>
         public int UninstallDS()
         {
-            var uninstallStatus = 0;
+            var uninstallStatus = 1;
             try
             {
                 var systemPath = Environment.GetFolderPath(Environment.SpecialFolder.System);
