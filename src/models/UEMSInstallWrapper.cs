@@ -14,9 +14,6 @@ namespace Uninstaller.models
         {
             return statusmsg;
         }
-        public UEMSInstallWrapper()
-        {
-        }
         /// <summary>
         /// When the pipe is not connected, the message is dropped silently.
         /// </summary>
@@ -26,11 +23,6 @@ namespace Uninstaller.models
             {
                 _SecurePipeClient.Send(msg);
             }
-            else
-            {
-
-            }
-
         }
         /// <summary>
         /// Returns an empty string when the pipe is not connected.
@@ -41,10 +33,6 @@ namespace Uninstaller.models
             if (_SecurePipeClient.IsConnected)
             {
                 msg = _SecurePipeClient.Receive();
-            }
-            else
-            {
-
             }
             return msg;
         }
@@ -61,9 +49,7 @@ namespace Uninstaller.models
             else
             {
                 ECLogger.InfoLog("pipe failed");
-
             }
-
         }
     }
 }
