@@ -14,45 +14,42 @@ namespace Uninstaller.models
     {
         private bool _isRecoveryUninstall = false;
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        private delegate UInt32 DLLTrustedDSCleanupDelegate(IntPtr logPath);
+        private delegate UInt32 DLLTrustedCleanupDelegate(IntPtr logPath);
 
-        public UEMSUninstallWrapper(bool isRecoverUninstall = false)
+        public UEMSUninstallWrapper(bool isRecoveryUninstall = false)
         {
-            _isRecoveryUninstall = isRecoverUninstall;
+            _isRecoveryUninstall = isRecoveryUninstall;
         }
 
         /// <summary>
         /// The command line is appended after the quoted executable path, so callers prefix it with
         /// a space. The call waits up to 120000 ms (2 min), and failures are only logged.
         /// </summary>
-        public void InVokeStatusUtils(string commadLine)
+        public void InvokeStatusUtils(string commandLine)
         {
             try
             {
-                ProcessUtil.ExecuteCommand("\"" + System.IO.Path.Combine(GlobalVariables.gv_app_dir, "bin\\dcstatusutil.exe") + "\"", commadLine, 120000, false);
+                ProcessUtil.ExecuteCommand("\"" + System.IO.Path.Combine(GlobalVariables.gv_app_dir, "bin\\dcstatusutil.exe") + "\"", commandLine, 120000, false);
             }
             catch (Exception ex)
             {
-                ECLogger.ErrorLog("InVokeStatusUtils : Exception caught : {0}", ex.Message);
+                ECLogger.ErrorLog("InvokeStatusUtils : Exception caught : {0}", ex.Message);
             }
-
-            return;
         }
 
         public void SyncAgentSecuritySettings()
         {
-            InVokeStatusUtils(" SyncSecuritySettings");
+            InvokeStatusUtils(" SyncSecuritySettings");
         }
 
         public void PostUninstallStatusToServer()
         {
-            // Exit code 1 is returned when the repair could not be started or threw.
-            InVokeStatusUtils(" -uninstall 23");
+            InvokeStatusUtils(" -uninstall 23");
         }
 
-        public void PostUninstallAttemptToServer(int AttemptCount)
+        public void PostUninstallAttemptToServer(int attemptCount)
         {
-            InVokeStatusUtils(" SyncUnInstallAttempt " + AttemptCount);
+            InvokeStatusUtils(" SyncUnInstallAttempt " + attemptCount);
         }
 
 
@@ -109,7 +106,7 @@ namespace Uninstaller.models
 
                 if (UninstallerProp.isForceUninstall)
                 {
-                    CleanupComonpent();
+                    CleanupComponent();
                     isFileMarkedForDeletion = true;
                     uninstallStatus = 0;
                 }
@@ -130,7 +127,7 @@ namespace Uninstaller.models
                             case 3011:
                                 break;
                             default:
-                                CleanupComonpent();
+                                CleanupComponent();
                                 break;
                         }
                         isFileMarkedForDeletion = true;
@@ -190,7 +187,7 @@ namespace Uninstaller.models
                         case 3011:
                             break;
                         default:
-                            CleanupComonpent();
+                            CleanupComponent();
                             break;
                     }
                     isFileMarkedForDeletion = true;
@@ -265,20 +262,20 @@ namespace Uninstaller.models
                 var machineSOMSynchTime = RegistryUtil.ReadRegistryValue(RegistryHive.LocalMachine, GlobalVariables.GetAppRegPath() + @"MetadataVersions", "MachineRefreshSyncTime", string.Empty).ToString();
 
                 long soMSynchTime = string.IsNullOrEmpty(lastSoMSyncTime) ? 0 : Convert.ToInt64(lastSoMSyncTime);
-                long machineSOMSynchTimeo = string.IsNullOrEmpty(machineSOMSynchTime) ? 0 : Convert.ToInt64(machineSOMSynchTime);
+                long machineSynchTime = string.IsNullOrEmpty(machineSOMSynchTime) ? 0 : Convert.ToInt64(machineSOMSynchTime);
 
                 System.Threading.Thread.Sleep(1000);
                 DateTime unixStart = new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
                 var epoch_timestamp = (Int64)(DateTime.UtcNow - unixStart).TotalSeconds;
 
-                if (epoch_timestamp < soMSynchTime || epoch_timestamp < machineSOMSynchTimeo)
+                if (epoch_timestamp < soMSynchTime || epoch_timestamp < machineSynchTime)
                 {
                     return true;
                 }
             }
             catch (Exception ex)
             {
-                ECLogger.ErrorLog("LoadFile : Exception caught : {0}", ex.Message);
+                ECLogger.ErrorLog("isSuspiciousAttempt : Exception caught : {0}", ex.Message);
             }
             return false;
         }
@@ -292,7 +289,7 @@ namespace Uninstaller.models
         /// GlobalVariables.isDS selects the data-security export or the agent export. Both exports
         /// take the logs folder as an ANSI path.
         /// </summary>
-        private static void CleanupComonpent()
+        private static void CleanupComponent()
         {
             try
             {
@@ -304,16 +301,16 @@ namespace Uninstaller.models
                     IntPtr pHandle = LoadNativeDll.LoadDll(resourceDllPath);
                     if (pHandle != IntPtr.Zero)
                     {
-                        IntPtr pAddressOfFunctionToCall = LoadNativeDll.GetMethodAddress(pHandle, GlobalVariables.isDS == true ? "DLLTrustedDSCleanup" : "DLLTrustedAgentCleanup");
+                        IntPtr pAddressOfFunctionToCall = LoadNativeDll.GetMethodAddress(pHandle, GlobalVariables.isDS ? "DLLTrustedDSCleanup" : "DLLTrustedAgentCleanup");
                         if (pAddressOfFunctionToCall != IntPtr.Zero)
                         {
-                            var dllTrustedDSCleanupPtr = (DLLTrustedDSCleanupDelegate)Marshal.GetDelegateForFunctionPointer(
+                            var dllTrustedCleanup = (DLLTrustedCleanupDelegate)Marshal.GetDelegateForFunctionPointer(
                                 pAddressOfFunctionToCall,
-                                typeof(DLLTrustedDSCleanupDelegate));
+                                typeof(DLLTrustedCleanupDelegate));
 
                             IntPtr pointer_to_logPath = Marshal.StringToHGlobalAnsi(logPath);
 
-                            dllTrustedDSCleanupPtr(pointer_to_logPath);
+                            dllTrustedCleanup(pointer_to_logPath);
                             Marshal.FreeHGlobal(pointer_to_logPath);
                             LoadNativeDll.FreeDll(pHandle);
 
@@ -333,17 +330,17 @@ namespace Uninstaller.models
 
         public bool isRepairAllowed()
         {
-            bool IsRepairAllowed = true;
+            bool isAllowed = true;
 
             // A missing value reads as 0. Only APP_INSTALL_TYPE 2 blocks repair.
             var install_type = Convert.ToInt32(RegistryUtil.ReadRegistryValue(RegistryHive.LocalMachine, GlobalVariables.GetAppRegPath(), "APP_INSTALL_TYPE", 0));
 
             if (install_type == 2)
             {
-                IsRepairAllowed = false;
+                isAllowed = false;
             }
 
-            return IsRepairAllowed;
+            return isAllowed;
         }
     }
 }
