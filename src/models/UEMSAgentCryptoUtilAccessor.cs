@@ -79,21 +79,21 @@ namespace Uninstaller.models
                         {
                             var dll_RetrieveSecureData = (_DLL_RetrieveSecureData)Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionToCall, typeof(_DLL_RetrieveSecureData));
 
-                            IntPtr pointer_to_retreiveData = IntPtr.Zero;
+                            IntPtr pointer_to_retrievedData = IntPtr.Zero;
                             IntPtr pointer_to_data_id = Marshal.StringToHGlobalAnsi(in_data_id);              //---- unmanage string
                             // Every value in this class lives under the same fixed data space
                             // "ME_UEMS". Store, retrieve and clear must use the same space to see
                             // the same data.
                             IntPtr pointer_to_AgentInstallerDataSpaceId = Marshal.StringToHGlobalAnsi("ME_UEMS");      //---- unmanage string
-                            UInt32 stored = dll_RetrieveSecureData(pointer_to_AgentInstallerDataSpaceId, pointer_to_data_id, ref pointer_to_retreiveData);
-                            if (stored == 0)
+                            UInt32 retrieved = dll_RetrieveSecureData(pointer_to_AgentInstallerDataSpaceId, pointer_to_data_id, ref pointer_to_retrievedData);
+                            if (retrieved == 0)
                             {
                                 //---- Success
-                                dataRetrieved = Marshal.PtrToStringAnsi(pointer_to_retreiveData);
+                                dataRetrieved = Marshal.PtrToStringAnsi(pointer_to_retrievedData);
                             }
                             else
                             {
-                                ECLogger.ErrorLog("Error retrieving data, error code: " + stored.ToString());
+                                ECLogger.ErrorLog("Error retrieving data, error code: " + retrieved.ToString());
                             }
 
                             // These frees run only after a call that returned normally. An
@@ -123,7 +123,7 @@ namespace Uninstaller.models
         /// </summary>
         public static UInt32 StoreSecureData(string in_data_id, string data)
         {
-            UInt32 sotred = 1;
+            UInt32 stored = 1;
             try
             {
                 if (!string.IsNullOrEmpty(in_data_id) && !string.IsNullOrEmpty(data) && CheckAndExtractCryptoHandler())
@@ -134,16 +134,16 @@ namespace Uninstaller.models
                         IntPtr pAddressOfFunctionToCall = LoadNativeDll.GetMethodAddress(pHandle, "_DLL_StoreSecureData");
                         if (pAddressOfFunctionToCall != IntPtr.Zero)
                         {
-                            var dll_SecustoreSecureDatareData = (_DLL_StoreSecureData)Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionToCall, typeof(_DLL_StoreSecureData));
+                            var dll_StoreSecureData = (_DLL_StoreSecureData)Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionToCall, typeof(_DLL_StoreSecureData));
 
                             IntPtr pointer_to_data_id = Marshal.StringToHGlobalAnsi(in_data_id);            //---- unmanage string
                             IntPtr pointer_to_AgentInstallerDataSpaceId = Marshal.StringToHGlobalAnsi("ME_UEMS");    //---- unmanage string
                             IntPtr pointer_to_data = Marshal.StringToHGlobalAnsi(data);                 //----  unmanage string
 
-                            sotred = dll_SecustoreSecureDatareData(pointer_to_AgentInstallerDataSpaceId, pointer_to_data_id, pointer_to_data);
-                            if (sotred != 0)
+                            stored = dll_StoreSecureData(pointer_to_AgentInstallerDataSpaceId, pointer_to_data_id, pointer_to_data);
+                            if (stored != 0)
                             {
-                                ECLogger.ErrorLog("Error storing data, error code: " + sotred.ToString());
+                                ECLogger.ErrorLog("Error storing data, error code: " + stored.ToString());
                             }
 
                             Marshal.FreeHGlobal(pointer_to_data_id);
@@ -162,7 +162,7 @@ namespace Uninstaller.models
             {
                 ECLogger.ErrorLog("StoreSecureData: " + ex.Message);
             }
-            return sotred;
+            return stored;
         }
 
         /// <summary>
@@ -227,20 +227,20 @@ namespace Uninstaller.models
                         IntPtr pAddressOfFunctionToCall = LoadNativeDll.GetMethodAddress(pHandle, "_DLL_DecryptDataWithMasterKeySalt");
                         if (pAddressOfFunctionToCall != IntPtr.Zero)
                         {
-                            var dll_ClearStoredData = (_DLL_DecryptDataWithMasterKeySalt)Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionToCall, typeof(_DLL_DecryptDataWithMasterKeySalt));
+                            var dll_DecryptDataWithMasterKeySalt = (_DLL_DecryptDataWithMasterKeySalt)Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionToCall, typeof(_DLL_DecryptDataWithMasterKeySalt));
 
-                            IntPtr pointer_to_retreivedPlaindata = IntPtr.Zero;
+                            IntPtr pointer_to_retrievedPlainData = IntPtr.Zero;
                             IntPtr pointer_to_encryptedData = Marshal.StringToHGlobalAnsi(encrypted_data);              //---- unmanage string
 
-                            UInt32 stored = dll_ClearStoredData(pointer_to_encryptedData, ref pointer_to_retreivedPlaindata);
-                            if (stored == 0)
+                            UInt32 decrypted = dll_DecryptDataWithMasterKeySalt(pointer_to_encryptedData, ref pointer_to_retrievedPlainData);
+                            if (decrypted == 0)
                             {
                                 //---- Success
-                                dataRetrieved = Marshal.PtrToStringAnsi(pointer_to_retreivedPlaindata);
+                                dataRetrieved = Marshal.PtrToStringAnsi(pointer_to_retrievedPlainData);
                             }
                             else
                             {
-                                ECLogger.ErrorLog("Error decrypting data, error code: " + stored.ToString());
+                                ECLogger.ErrorLog("Error decrypting data, error code: " + decrypted.ToString());
                             }
                             Marshal.FreeHGlobal(pointer_to_encryptedData);
                         }
