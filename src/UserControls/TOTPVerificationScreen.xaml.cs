@@ -73,7 +73,7 @@ namespace Uninstaller.UserControls
                     ShowMaxAttemptReached();
                     return;
                 }
-                setStatusText(UITextHandler.GetI18ValueForKey(I18Keys.I18_IncorrecrOTP) + Environment.NewLine
+                setStatusText(UITextHandler.GetI18ValueForKey(I18Keys.I18_IncorrectOTP) + Environment.NewLine
                     + UITextHandler.GetI18ValueForKey(I18Keys.I18_AttemptRemaining) + " " + (MaxAttempts - failedAttempts));
                 return;
             }

@@ -18,13 +18,13 @@ namespace Uninstaller.models
         public const string I18_AttemptRemaining = "dc.agent.uemsagentuninstaller.attempt_remaining";
         public const string I18_Repair = "dc.agent.uemsagentuninstaller.repair";
         public const string I18_Uninstall = "dc.agent.uemsagentuninstaller.uninstall";
-        public const string I18_IncorrecrOTP = "dc.agent.uemsagentuninstaller.incorrect_otp";
+        public const string I18_IncorrectOTP = "dc.agent.uemsagentuninstaller.incorrect_otp";
         public const string I18_IncorrectCode = "dc.agent.uemsagentuninstaller.incorrect_code";
         public const string I18_SuspiciousAttempt = "dc.agent.uemsagentuninstaller.suspicious_attempt";
         public const string I18_Uninstallprogress = "dc.agent.uemsagentuninstaller.uninstall_progress";
         public const string I18_Repairprogress = "dc.agent.uemsagentuninstaller.repair_progress";
         public const string I18_Installprogress = "dc.agent.uemsagentuninstaller.install_progress";
-        public const string I18_AotherInstallProgress = "dc.agent.uemsagentuninstaller.another_install_progress";
+        public const string I18_AnotherInstallProgress = "dc.agent.uemsagentuninstaller.another_install_progress";
         public const string I18_AnotherInstanceRunning = "dc.agent.uemsagentuninstaller.another_instance_running";
         public const string I18_ContinueUninstall = "dc.agent.uemsagentuninstaller.continue_uninstall";
         /// <summary>
@@ -40,17 +40,13 @@ namespace Uninstaller.models
         public const string I18_WebconsoleLabel = "dc.agent.uemsagentuninstaller.webconsole_label";
         public const string I18_MobileAppLabel = "dc.agent.uemsagentuninstaller.mobile_app_label";
         public const string I18_RepairOrUninstall = "dc.agent.uemsagentuninstaller.repair_or_uninstall";
-        public const string I18_UninstallContetTilte = "dc.agent.uemsagentuninstaller.uninstall_content_title";
+        public const string I18_UninstallContentTitle = "dc.agent.uemsagentuninstaller.uninstall_content_title";
         public const string I18_HomeScreenContent = "dc.agent.uemsagentuninstaller.home_screen_content";
         public const string I18_HomeScreenUninstallContent = "dc.agent.uemsagentuninstaller.home_screen_uninstall_content";
         public const string I18_SuccessUnInstall = "dc.agent.uemsagentuninstaller.success_uninstall";
         public const string I18_SuccessRepair = "dc.agent.uemsagentuninstaller.success_repair";
         public const string I18_SuccessInstall = "dc.agent.uemsagentuninstaller.success_install";
-        /// <summary>
-        /// This key uses the "I8_" prefix rather than "I18_", and references must match that
-        /// spelling.
-        /// </summary>
-        public const string I8_InstallerHomeScreenContent = "dc.agent.uemsagentuninstaller.install_home_screen_content";
+        public const string I18_InstallerHomeScreenContent = "dc.agent.uemsagentuninstaller.install_home_screen_content";
         public const string I18_installSetup = "dc.agent.uemsagentuninstaller.install_setup";
 
         /// <summary>
@@ -68,22 +64,22 @@ namespace Uninstaller.models
             { I18_Timeout,                                        "Try again after:" },
             { I18_AttemptRemaining,                               "Attempts remaining :" },
             { I18_RepairOrUninstall,                              "Repair or Uninstall Agent" },
-            { I18_UninstallContetTilte,                           "Uninstall Agent" },
+            { I18_UninstallContentTitle,                          "Uninstall Agent" },
             { I18_installSetup,                                   "Endpoint Central Agent Setup" },
             { I18_HomeScreenContent,                              "Repair attempts to resolve Agent issues without removing it, while Uninstall will fully remove the Agent from your system." },
             { I18_HomeScreenUninstallContent,                     "This action will permanently remove the Endpoint Central Agent and its associated components from your system. You can reinstall it later if required." },
             { I18_SuccessUnInstall,                               "Agent successfully uninstalled" },
             { I18_SuccessRepair,                                  "Agent successfully repaired" },
             { I18_SuccessInstall,                                 "Agent successfully installed" },
-            { I8_InstallerHomeScreenContent,                      "Install the Endpoint Central Agent to enable device management, monitoring, security enforcement, and remote troubleshooting across managed endpoints" },
+            { I18_InstallerHomeScreenContent,                     "Install the Endpoint Central Agent to enable device management, monitoring, security enforcement, and remote troubleshooting across managed endpoints" },
             { I18_Repair,                                         "Repair" },
             { I18_Uninstall,                                      "Uninstall" },
-            { I18_IncorrecrOTP,                                   "Entered OTP is incorrect" },
+            { I18_IncorrectOTP,                                   "Entered OTP is incorrect" },
             { I18_IncorrectCode,                                  "Entered code is incorrect" },
             { I18_SuspiciousAttempt,                              "This machine's local time is not in sync with the server. Please reset the time and try uninstallation again." },
             { I18_Uninstallprogress,                              "Uninstall is in progress..."},
             { I18_Repairprogress,                                 "Repair is in progress..." },
-            { I18_AotherInstallProgress,                          "Another MSI installation is already in progress.Please try again after sometime." },
+            { I18_AnotherInstallProgress,                         "Another MSI installation is already in progress.Please try again after sometime." },
             { I18_EnterRecoverCode,                               "Please enter recovery code" },
             { I18_AnotherInstanceRunning,                         "Another instance of this application is already running!" },
             { I18_ContinueUninstall,                              "To continue uninstallation, provide the OTP from" },
