@@ -134,7 +134,7 @@ namespace Uninstaller
             StopProcessing();
             if (returnCode == 1618)
             {
-                Navigate(new FailureScreen(this, "dc.agent.uemsagentuninstaller.another_install_progress"));
+                Navigate(new FailureScreen(this, I18Keys.I18_AnotherInstallProgress));
                 return;
             }
             Navigate(new SuccessScreen(this, successKey));

@@ -49,7 +49,7 @@ namespace Uninstaller.UserControls
                 timerUtilObj.StartTimer(5);
                 Application.Current.Dispatcher.Invoke((Action)(() =>
                 {
-                    this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_instance_running"));
+                    this._mainWindow.Navigate(new FailureScreen(this._mainWindow, I18Keys.I18_AnotherInstanceRunning));
                 }));
             }
 
@@ -57,17 +57,17 @@ namespace Uninstaller.UserControls
             {
                 if (this.isRepairAllowed)
                 {
-                    this.RepairOrUninstall.Text = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.repair_or_uninstall");
-                    this.HomeScreenContent.Text = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.home_screen_content");
-                    this.RepairBtn.Content = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.repair");
-                    this.UninstallBtn.Content = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.uninstall");
+                    this.RepairOrUninstall.Text = UITextHandler.GetI18ValueForKey(I18Keys.I18_RepairOrUninstall);
+                    this.HomeScreenContent.Text = UITextHandler.GetI18ValueForKey(I18Keys.I18_HomeScreenContent);
+                    this.RepairBtn.Content = UITextHandler.GetI18ValueForKey(I18Keys.I18_Repair);
+                    this.UninstallBtn.Content = UITextHandler.GetI18ValueForKey(I18Keys.I18_Uninstall);
                 }
                 else
                 {
-                    this.RepairOrUninstall.Text = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.uninstall_content_title");
-                    this.HomeScreenContent.Text = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.home_screen_uninstall_content");
-                    this.RepairBtn.Content = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.repair");
-                    this.UninstallBtn.Content = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.uninstall");
+                    this.RepairOrUninstall.Text = UITextHandler.GetI18ValueForKey(I18Keys.I18_UninstallContentTitle);
+                    this.HomeScreenContent.Text = UITextHandler.GetI18ValueForKey(I18Keys.I18_HomeScreenUninstallContent);
+                    this.RepairBtn.Content = UITextHandler.GetI18ValueForKey(I18Keys.I18_Repair);
+                    this.UninstallBtn.Content = UITextHandler.GetI18ValueForKey(I18Keys.I18_Uninstall);
                 }
             }), System.Windows.Threading.DispatcherPriority.Render);
         }
@@ -83,14 +83,14 @@ namespace Uninstaller.UserControls
             this.SetBtnroperty(this.RepairBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
                 Colors.Gray);
             this._mainWindow.StartProcessing();
-            this.setStatusText("dc.agent.uemsagentuninstaller.repair_progress");
+            this.setStatusText(I18Keys.I18_Repairprogress);
 
             Task.Factory.StartNew(() =>
             {
                 // This runs off the UI thread. Progress and navigation are marshalled back through
                 // Dispatcher.Invoke.
                 int returnCode = GlobalVariables.isDS ? uemsuninstallwrapper_obj.RepairDS() : uemsuninstallwrapper_obj.RepairAgent();
-                Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode, "dc.agent.uemsagentuninstaller.success_repair")));
+                Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode, I18Keys.I18_SuccessRepair)));
             });
         }
 
@@ -110,9 +110,9 @@ namespace Uninstaller.UserControls
                 {
                     // This is called from the worker thread. setStatusText queues its own update
                     // on the dispatcher.
-                    setStatusText("dc.agent.uemsagentuninstaller.uninstall_progress");
+                    setStatusText(I18Keys.I18_Uninstallprogress);
                     int returnCode = uemsuninstallwrapper_obj.UninstallDS();
-                    Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode, "dc.agent.uemsagentuninstaller.success_uninstall")));
+                    Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode, I18Keys.I18_SuccessUnInstall)));
                     return;
                 }
 
@@ -127,7 +127,7 @@ namespace Uninstaller.UserControls
                         // offered. Otherwise TOTPVerificationScreen takes over the removal.
                         if(uemsuninstallwrapper_obj.isSuspiciousAttempt())
                         {
-                            this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.suspicious_attempt"));
+                            this._mainWindow.Navigate(new FailureScreen(this._mainWindow, I18Keys.I18_SuspiciousAttempt));
                         }
                         else
                         {
@@ -136,10 +136,10 @@ namespace Uninstaller.UserControls
                     }));
                     return;
                 }
-                setStatusText("dc.agent.uemsagentuninstaller.uninstall_progress");
+                setStatusText(I18Keys.I18_Uninstallprogress);
                 // The unprotected path passes an empty token.
                 int returnCode2 = uemsuninstallwrapper_obj.UninstallAgent(string.Empty);
-                Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode2, "dc.agent.uemsagentuninstaller.success_uninstall")));
+                Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode2, I18Keys.I18_SuccessUnInstall)));
             });
         }
 

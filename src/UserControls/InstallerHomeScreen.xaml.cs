@@ -33,14 +33,14 @@ namespace Uninstaller.UserControls
 
                 Application.Current.Dispatcher.Invoke((Action)(() =>
                 {
-                    this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_instance_running"));
+                    this._mainWindow.Navigate(new FailureScreen(this._mainWindow, I18Keys.I18_AnotherInstanceRunning));
                 }));
                 return;
             }
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
-                this.HomeScreenContent.Text = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.install_home_screen_content");
-                this.InstallApp.Text = UITextHandler.GetI18ValueForKey("dc.agent.uemsagentuninstaller.install_setup");
+                this.HomeScreenContent.Text = UITextHandler.GetI18ValueForKey(I18Keys.I18_InstallerHomeScreenContent);
+                this.InstallApp.Text = UITextHandler.GetI18ValueForKey(I18Keys.I18_installSetup);
             }), System.Windows.Threading.DispatcherPriority.Render, new object[] { });
             // For a forced run, Install is clicked automatically at Loaded priority. That is lower
             // than Render, so the texts queued above are set first.
@@ -77,7 +77,7 @@ namespace Uninstaller.UserControls
             };
 
             SetBtnroperty(InstallNowBtn, false,  (Color)ColorConverter.ConvertFromString("#F5F5F5"), Colors.Gray);
-            setStatusText("dc.agent.uemsagentuninstaller.install_progress");
+            setStatusText(I18Keys.I18_Installprogress);
             Task.Factory.StartNew(() =>
             {
                 // INSTALL_START is sent before polling begins. The loop ends only on
@@ -107,7 +107,7 @@ namespace Uninstaller.UserControls
                             Application.Current.Dispatcher.Invoke((Action)(() =>
                             {  
                                 this._mainWindow.setprogress(0);
-                                this._mainWindow.Navigate(new SuccessScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.success_install"));
+                                this._mainWindow.Navigate(new SuccessScreen(this._mainWindow, I18Keys.I18_SuccessInstall));
                             }));
                             break;
                         }

@@ -34,7 +34,7 @@ namespace Uninstaller.UserControls
                 timerUtilObj.StartTimer(5);
                 Application.Current.Dispatcher.Invoke((Action)(() =>
                 {
-                    this._mainWindow.Navigate(new FailureScreen(this._mainWindow, "dc.agent.uemsagentuninstaller.another_instance_running"));
+                    this._mainWindow.Navigate(new FailureScreen(this._mainWindow, I18Keys.I18_AnotherInstanceRunning));
                 }));
             }
 
@@ -66,7 +66,7 @@ namespace Uninstaller.UserControls
             {
                 UEMSUninstallWrapper uemsUninstallWrapper = new UEMSUninstallWrapper(true);
                 int returnCode = uemsUninstallWrapper.UninstallAgent(string.Empty);
-                Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode, "dc.agent.uemsagentuninstaller.success_uninstall")));
+                Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode, I18Keys.I18_SuccessUnInstall)));
             });
         }
 

@@ -85,7 +85,7 @@ namespace Uninstaller.UserControls
             Task.Factory.StartNew(() =>
             {
                 int returnCode = uemsuninstallwrapper_obj.UninstallAgent(code);
-                Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode, "dc.agent.uemsagentuninstaller.success_uninstall")));
+                Application.Current.Dispatcher.Invoke((Action)(() => this._mainWindow.ShowResult(returnCode, I18Keys.I18_SuccessUnInstall)));
             });
         }
 
