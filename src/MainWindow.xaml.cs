@@ -54,9 +54,9 @@ namespace Uninstaller
                     CurrentView = new HomeScreen(this);
                 }
             }
-            this.Loaded += Mainwindow_Loaded;
+            this.Loaded += MainWindow_Loaded;
         }
-        private void Mainwindow_Loaded(object sender, RoutedEventArgs e)
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             this.Dispatcher.BeginInvoke((Action)(() =>
             {

@@ -16,12 +16,12 @@ namespace Uninstaller.UserControls
         /// The argument is passed to GetI18ValueForKey when the screen loads. The installer screen
         /// also passes the msg text from the pipe here.
         /// </summary>
-        public FailureScreen(MainWindow mainWindow, string I8KeyName)
+        public FailureScreen(MainWindow mainWindow, string I18KeyName)
         {
             InitializeComponent();
             this._mainWindow = mainWindow;
             this.Loaded += UserControl_Loaded;
-            this.keyName = I8KeyName;
+            this.keyName = I18KeyName;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -29,7 +29,7 @@ namespace Uninstaller.UserControls
             // The text is filled in after Loaded, at Render priority.
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
-                this.SuccessUninstall.Text = UITextHandler.GetI18ValueForKey(keyName);
+                this.MessageText.Text = UITextHandler.GetI18ValueForKey(keyName);
             }), System.Windows.Threading.DispatcherPriority.Render);
         }
     }

@@ -34,7 +34,7 @@ namespace Uninstaller.UserControls
             if (!isRepairAllowed)
             {
                 this.RepairBtn.Visibility = Visibility.Collapsed;
-                this.SetBtnroperty(this.UninstallBtn, true,
+                this.SetBtnProperty(this.UninstallBtn, true,
                     (Color)ColorConverter.ConvertFromString("#007BFF"),
                     Colors.White);
             }
@@ -78,9 +78,9 @@ namespace Uninstaller.UserControls
         /// </summary>
         private void RepairBtn_Click(object sender, RoutedEventArgs e)
         {
-            this.SetBtnroperty(this.UninstallBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
+            this.SetBtnProperty(this.UninstallBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
                 Colors.Gray);
-            this.SetBtnroperty(this.RepairBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
+            this.SetBtnProperty(this.RepairBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
                 Colors.Gray);
             this._mainWindow.StartProcessing();
             this.setStatusText(I18Keys.I18_Repairprogress);
@@ -96,9 +96,9 @@ namespace Uninstaller.UserControls
 
         private void UninstallBtn_Click(object sender, RoutedEventArgs e)
         {
-            this.SetBtnroperty(this.UninstallBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
+            this.SetBtnProperty(this.UninstallBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
                 Colors.Gray);
-            this.SetBtnroperty(this.RepairBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
+            this.SetBtnProperty(this.RepairBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"),
                 Colors.Gray);
             this._mainWindow.StartProcessing();
 
@@ -146,11 +146,11 @@ namespace Uninstaller.UserControls
         /// <summary>
         /// Each call creates new brushes.
         /// </summary>
-        private void SetBtnroperty(Button btn, bool isEnabled, Color background, Color forground)
+        private void SetBtnProperty(Button btn, bool isEnabled, Color background, Color foreground)
         {
             btn.IsEnabled = isEnabled;
             btn.Background = new SolidColorBrush(background);
-            btn.Foreground = new SolidColorBrush(forground);
+            btn.Foreground = new SolidColorBrush(foreground);
         }
         private void setStatusText(string I18Key)
         {

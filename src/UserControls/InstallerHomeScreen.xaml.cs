@@ -41,7 +41,7 @@ namespace Uninstaller.UserControls
             {
                 this.HomeScreenContent.Text = UITextHandler.GetI18ValueForKey(I18Keys.I18_InstallerHomeScreenContent);
                 this.InstallApp.Text = UITextHandler.GetI18ValueForKey(I18Keys.I18_installSetup);
-            }), System.Windows.Threading.DispatcherPriority.Render, new object[] { });
+            }), System.Windows.Threading.DispatcherPriority.Render);
             // For a forced run, Install is clicked automatically at Loaded priority. That is lower
             // than Render, so the texts queued above are set first.
             if(UninstallerProp.isForceUninstall)
@@ -76,7 +76,7 @@ namespace Uninstaller.UserControls
                 return Tuple.Create(action, value, msg);
             };
 
-            SetBtnroperty(InstallNowBtn, false,  (Color)ColorConverter.ConvertFromString("#F5F5F5"), Colors.Gray);
+            SetBtnProperty(InstallNowBtn, false, (Color)ColorConverter.ConvertFromString("#F5F5F5"), Colors.Gray);
             setStatusText(I18Keys.I18_Installprogress);
             Task.Factory.StartNew(() =>
             {
@@ -143,11 +143,11 @@ namespace Uninstaller.UserControls
             });
         }
 
-        private void SetBtnroperty(Button btn, bool isEnabled, Color background, Color forground)
+        private void SetBtnProperty(Button btn, bool isEnabled, Color background, Color foreground)
         {
             btn.IsEnabled = isEnabled;
             btn.Background = new SolidColorBrush(background);
-            btn.Foreground = new SolidColorBrush(forground);
+            btn.Foreground = new SolidColorBrush(foreground);
         }
         private void setStatusText(string I18Key)
         {

@@ -6,7 +6,7 @@ namespace Uninstaller.UserControls
     /// </summary>
     public class SuccessScreen : FailureScreen
     {
-        public SuccessScreen(MainWindow mainWindow, string I8KeyName) : base(mainWindow, I8KeyName)
+        public SuccessScreen(MainWindow mainWindow, string I18KeyName) : base(mainWindow, I18KeyName)
         {
         }
     }
